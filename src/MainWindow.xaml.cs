@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using com.dormetro.iw_driver.Tools;
 using System.IO.Ports;
 using NLog;
 using System.Globalization;
@@ -23,7 +22,6 @@ using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json;
 using System.Management;
-using com.dormetro.iw_driver.Settings;
 using System.Net;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using com.dormetro.ipevoguide.eudc;
 using System;
 using System.Windows;
 using System.Windows.Controls;
