@@ -68,9 +68,6 @@ namespace com.dormetro.iw_driver {
                 if (!Directory.Exists(cali_data_path)) {
                     Directory.CreateDirectory(cali_data_path);
                 }
-                if (!Directory.Exists(common_cali_data_path)) {
-                    Directory.CreateDirectory(common_cali_data_path);
-                }
                 // This reloads from disk so that edits made by another process or user are merged
                 // before the save. If no file exists, xmlDoc keeps whatever earlier document it
                 // already held, or stays null on first use.
@@ -125,9 +122,12 @@ namespace com.dormetro.iw_driver {
                 }
 
                 // The per-user save comes first. If it throws, the common copy is not written
-                // either. If the common save fails, for example for lack of rights, the per-user
-                // file has already been written and the exception is only logged.
+                // either. If the common folder or save fails, for example for lack of rights, the
+                // per-user file has already been written and the exception is only logged.
                 xmlDoc.Save(cali_data_path + "\\DRIVER_CONFIG.xml");
+                if (!Directory.Exists(common_cali_data_path)) {
+                    Directory.CreateDirectory(common_cali_data_path);
+                }
                 xmlDoc.Save(common_cali_data_path + "\\DRIVER_CONFIG.xml");
 
             }
@@ -284,6 +284,9 @@ namespace com.dormetro.iw_driver {
 
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         private static extern IntPtr GetDC(IntPtr Hwnd);
+
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        private static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
         public static double scaleFactor = 1.0;// 取代原本的 DPI_scale_x.
         public static int calibrationAtScreenIndex = 0;//紀錄主題驅動程式在哪個螢幕上執行，螢幕index來自螢幕排列順序來決定
 
@@ -424,6 +427,7 @@ namespace com.dormetro.iw_driver {
                 // DPI baseline.
                 DpiX = GetDeviceCaps(desktopDc, /* LOGPIXELSX */88);
                 DpiY = GetDeviceCaps(desktopDc, /* LOGPIXELSY */90);
+                ReleaseDC(IntPtr.Zero, desktopDc);
             }
             catch (Exception ex) {
                 DpiX = 96;
@@ -441,30 +445,32 @@ namespace com.dormetro.iw_driver {
         /// <returns>成功搜索到任何一台硬體。</returns>
         public bool initialIW_DEVICE() {
             bool haveFoundIWObj = false;
-            IW2_Found_count = 0;
-            IW2ST_Found_count = 0;
-            m_IW_device_list.Clear();
-            for (int pid_index = 0; pid_index < device_enum.Length; pid_index++) {
-                List<String> device_path_list = UsbLibrary.HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID, device_enum[pid_index]);
-                //--
-                if (device_path_list.Count > 0) {  //discover device
-                    switch (pid_index) {
-                    case 0:
-                        IW2_Found_count = device_path_list.Count;
-                        haveFoundIWObj = true; //true value means found IW_DEVICES.
-                        for (int count = 0; count < device_path_list.Count; count++) {
-                            m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID, device_path_list[count]) as IW_DEVICE);
+            lock (obj) {
+                IW2_Found_count = 0;
+                IW2ST_Found_count = 0;
+                m_IW_device_list.Clear();
+                for (int pid_index = 0; pid_index < device_enum.Length; pid_index++) {
+                    List<String> device_path_list = UsbLibrary.HIDDevice.FindDeviceVidPid_DevicePath(DORMETRO_IS02_VID, device_enum[pid_index]);
+                    //--
+                    if (device_path_list.Count > 0) {  //discover device
+                        switch (pid_index) {
+                        case 0:
+                            IW2_Found_count = device_path_list.Count;
+                            haveFoundIWObj = true; //true value means found IW_DEVICES.
+                            for (int count = 0; count < device_path_list.Count; count++) {
+                                m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID, device_path_list[count]) as IW_DEVICE);
+                            }
+                            break;
+                        case 1:
+                            IW2ST_Found_count = device_path_list.Count;
+                            haveFoundIWObj = true; //true value means found IW_DEVICES.
+                            for (int count = 0; count < device_path_list.Count; count++) {
+                                m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID, device_path_list[count]) as IW_DEVICE);
+                            }
+                            break;
+                        default:
+                            break;
                         }
-                        break;
-                    case 1:
-                        IW2ST_Found_count = device_path_list.Count;
-                        haveFoundIWObj = true; //true value means found IW_DEVICES.
-                        for (int count = 0; count < device_path_list.Count; count++) {
-                            m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID, device_path_list[count]) as IW_DEVICE);
-                        }
-                        break;
-                    default:
-                        break;
                     }
                 }
             }

@@ -426,7 +426,7 @@ namespace com.dormetro.iw_driver
             
             if (osLangaugeID == null)
             {
-                osLangaugeID = CultureInfo.CurrentUICulture.Name.Substring(0, 2);
+                osLangaugeID = CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? CultureInfo.CurrentUICulture.Name.ToLower() : CultureInfo.CurrentUICulture.Name.Substring(0, 2);
             }
             var menuItemIndex = get_item_named_index("contextmenu_language");
             SetLanguageDictionary(osLangaugeID as String);
@@ -832,12 +832,17 @@ namespace com.dormetro.iw_driver
                             client2.DownloadFileAsync(uri, tmpPath + fileName, queryInfo2);
                         }
                     }
+                    else
+                    {
+                        queryInfo2["msg"] = "Application is up to date.";
+                        SetDownloadComplete(queryInfo2);
+                    }
                 }
             }
             catch (Exception e)
             {
                 System.Console.WriteLine(e.ToString());
-                queryInfo2["msg"] = "Application is up to date.";
+                queryInfo2["msg"] = e.Message;
                 SetDownloadComplete(queryInfo2);
             }
         }
@@ -845,22 +850,27 @@ namespace com.dormetro.iw_driver
         private void client2_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             
+            Dictionary<String, String> infoDict = e.UserState as Dictionary<String, String>;
             try
             {
-                Dictionary<String, String> infoDict = e.UserState as Dictionary<String, String>;
-                
                 System.IO.Compression.ZipStorer zip = System.IO.Compression.ZipStorer.Open(infoDict["tmpPath"] + infoDict["fileName2"], System.IO.FileAccess.Read);
 
                 List<System.IO.Compression.ZipStorer.ZipFileEntry> archFiles = zip.ReadCentralDir();
                 string exeFilePath;
                 string exeFileName = "";
-                foreach (System.IO.Compression.ZipStorer.ZipFileEntry entry in archFiles)
+                try
                 {
-                    exeFilePath = System.IO.Path.Combine(infoDict["tmpPath"], System.IO.Path.GetFileName(entry.FilenameInZip));
-                    exeFileName = entry.FilenameInZip;
-                    zip.ExtractFile(entry, exeFilePath);
+                    foreach (System.IO.Compression.ZipStorer.ZipFileEntry entry in archFiles)
+                    {
+                        exeFilePath = System.IO.Path.Combine(infoDict["tmpPath"], System.IO.Path.GetFileName(entry.FilenameInZip));
+                        exeFileName = System.IO.Path.GetFileName(entry.FilenameInZip);
+                        zip.ExtractFile(entry, exeFilePath);
+                    }
                 }
-                zip.Close();
+                finally
+                {
+                    zip.Close();
+                }
                 //path of update installer
                 infoDict["exe_filePath"] = infoDict["tmpPath"] + exeFileName;
                 infoDict["msg"] = "download_complete";
@@ -869,6 +879,9 @@ namespace com.dormetro.iw_driver
             }
             catch (Exception exe)
             {
+                isDownloadingNow = false;
+                infoDict["msg"] = (e.Error ?? exe).Message;
+                SetDownloadComplete(infoDict);
             }
         }
         static bool isDownloadingNow = false;
@@ -1006,11 +1019,13 @@ namespace com.dormetro.iw_driver
                 {
                     try
                     {
-                        RegistryKey RegUserKeyStartup = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                        if (newContextMenu.runOnStart_Enabled)
-                            RegUserKeyStartup.SetValue(ProjectInfo.prjName, tmpObj.ToString() + ProjectInfo.prjName + ".exe");
-                        else
-                            RegUserKeyStartup.DeleteValue(ProjectInfo.prjName);
+                        using (RegistryKey RegUserKeyStartup = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                        {
+                            if (newContextMenu.runOnStart_Enabled)
+                                RegUserKeyStartup.SetValue(ProjectInfo.prjName, tmpObj.ToString() + ProjectInfo.prjName + ".exe");
+                            else
+                                RegUserKeyStartup.DeleteValue(ProjectInfo.prjName);
+                        }
                     }
                     catch { }
                 }

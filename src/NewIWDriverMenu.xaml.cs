@@ -75,8 +75,8 @@ namespace com.dormetro.iw_driver
         }
 
         /// <summary>
-        /// The width is 262 unless a child of meunPanel is wider. For example, a 300-wide child
-        /// gives 300. The height passes through.
+        /// The width is 262 unless a child of meunPanel is wider; then it is the widest child's.
+        /// For example, a 300-wide child gives 300. The height passes through.
         /// </summary>
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
@@ -85,7 +85,7 @@ namespace com.dormetro.iw_driver
             double arrangeWidth = 262;
             foreach (FrameworkElement item in this.meunPanel.Children)
             {
-                if (item.ActualWidth > 262)
+                if (item.ActualWidth > arrangeWidth)
                     arrangeWidth = item.ActualWidth;
             }
 

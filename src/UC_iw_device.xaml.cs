@@ -30,7 +30,7 @@ namespace com.dormetro.iw_driver
         // DP CornerRadius
 
         public static readonly DependencyProperty CornerRadiusProperty =
-            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(UC_iw_device), new UIPropertyMetadata(null));
+            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(UC_iw_device), new UIPropertyMetadata(new CornerRadius()));
 
 
 

@@ -172,12 +172,13 @@ namespace com.dormetro.iw_driver
 
                         updateMsg.Visibility = Visibility.Visible;
 
-                        // Other messages leave updateMsgText as it was, for example the last
-                        // progress percentage.
+                        // Any other message is a failure of the check or the download, shown as it is.
                         if (msg_dict["msg"] as String == "Application is up to date.")
                         {
                             updateMsgText.Text = this.FindResource("lang_App_is_up_to_date").ToString();
                         }
+                        else
+                            updateMsgText.Text = msg_dict["msg"];
                     }
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UsbLibrary;
 using Xunit;
 
@@ -25,6 +26,29 @@ namespace com.dormetro.iw_driver.Tests
             Assert.Equal(new byte[] { 0x10, 0x20, 0x30, 0x40 }, IW_CONFIG_DATA.get_cali_data_byte(first));
             Assert.Equal(new byte[] { 1, 2, 3 }, IW_CONFIG_DATA.get_cali_data_byte(second));
             Assert.Null(IW_CONFIG_DATA.get_cali_data_byte("config-unknown-" + Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void A_common_folder_that_cannot_be_made_still_leaves_the_per_user_save()
+        {
+            TestStore.UseNewFolder();
+            string devicePath = "config-no-common-" + Guid.NewGuid();
+            FieldInfo common = typeof(IW_CONFIG_DATA).GetField("common_cali_data_path", BindingFlags.NonPublic | BindingFlags.Static);
+            object commonPath = common.GetValue(null);
+            // A file where the common folder's parent should be stands for a folder without rights.
+            string blocker = Path.GetTempFileName();
+            common.SetValue(null, blocker + "\\DRIVER_CONFIG");
+            try
+            {
+                IW_CONFIG_DATA.add_and_save_config(Port(devicePath), new byte[] { 5, 6 });
+            }
+            finally
+            {
+                common.SetValue(null, commonPath);
+                File.Delete(blocker);
+            }
+
+            Assert.Equal(new byte[] { 5, 6 }, IW_CONFIG_DATA.get_cali_data_byte(devicePath));
         }
 
         [Fact]
