@@ -862,8 +862,8 @@ namespace com.dormetro.iw_driver
                 {
                     foreach (System.IO.Compression.ZipStorer.ZipFileEntry entry in archFiles)
                     {
-                        exeFilePath = System.IO.Path.Combine(infoDict["tmpPath"], System.IO.Path.GetFileName(entry.FilenameInZip));
                         exeFileName = System.IO.Path.GetFileName(entry.FilenameInZip);
+                        exeFilePath = System.IO.Path.Combine(infoDict["tmpPath"], exeFileName);
                         zip.ExtractFile(entry, exeFilePath);
                     }
                 }
