@@ -458,14 +458,14 @@ namespace com.dormetro.iw_driver {
                             IW2_Found_count = device_path_list.Count;
                             haveFoundIWObj = true; //true value means found IW_DEVICES.
                             for (int count = 0; count < device_path_list.Count; count++) {
-                                m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID, device_path_list[count]) as IW_DEVICE);
+                                m_IW_device_list.Add(new IS02_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IS02_PID, device_path_list[count]));
                             }
                             break;
                         case 1:
                             IW2ST_Found_count = device_path_list.Count;
                             haveFoundIWObj = true; //true value means found IW_DEVICES.
                             for (int count = 0; count < device_path_list.Count; count++) {
-                                m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID, device_path_list[count]) as IW_DEVICE);
+                                m_IW_device_list.Add(new IW2ST_USB_DEVICE(DORMETRO_IS02_VID, DORMETRO_IW2ST_PID, device_path_list[count]));
                             }
                             break;
                         default:

@@ -793,7 +793,7 @@ namespace com.dormetro.iw_driver
             try
             {
                 int product_id = 150;
-                string httpTarget = String.Format("https://updates.example/api/update/version?product_id={0}&version={1}&type={2}&platform={3}&arch={4}&client_id={5}&lang={6}&os_version={7}", product_id, Version, Type.ToString(), "windows", arch, guidForUpdate.ToString(), System.Globalization.CultureInfo.CurrentCulture.Name, OSVersion.ToString());
+                string httpTarget = String.Format("https://updates.example/api/update/version?product_id={0}&version={1}&type={2}&platform={3}&arch={4}&client_id={5}&lang={6}&os_version={7}", product_id, Version, Type, "windows", arch, guidForUpdate.ToString(), System.Globalization.CultureInfo.CurrentCulture.Name, OSVersion.ToString());
                 String tmpPath = System.IO.Path.GetTempPath();
                 request = (HttpWebRequest)HttpWebRequest.Create(new Uri(httpTarget));
                 request.Headers["DORMETRO-API-KEY"] = "YOUR_API_KEY";
@@ -888,7 +888,7 @@ namespace com.dormetro.iw_driver
         void client2_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             isDownloadingNow = true;
-            SetDownloadProgress((Object)e.ProgressPercentage);
+            SetDownloadProgress(e.ProgressPercentage);
         }
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)

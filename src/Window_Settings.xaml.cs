@@ -152,18 +152,18 @@ namespace com.dormetro.iw_driver
                     latestVersion.Content = "";
 
                     String appVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
-                    latestVersion.Content = appVersion.ToString();
+                    latestVersion.Content = appVersion;
 
                     var msg_dict = downloadInfo as Dictionary<string, string>;
 
-                    if (msg_dict["msg"] as String == "download_complete")
+                    if (msg_dict["msg"] == "download_complete")
                     {
                         updateBtn.IsEnabled = true;
                         updateMsg.Visibility = Visibility.Hidden;
-                        latestVersion.Content = appVersion.ToString() + " -> " + msg_dict["version"] as String;
+                        latestVersion.Content = appVersion + " -> " + msg_dict["version"];
                         // updateBtn_Click launches the installer path stored here.
-                        updateBtn.Tag = msg_dict["exe_filePath"] as String;
-                        updateInfo.Text = msg_dict["total_release_note"] as String;
+                        updateBtn.Tag = msg_dict["exe_filePath"];
+                        updateInfo.Text = msg_dict["total_release_note"];
 
                     }
                     else
@@ -173,7 +173,7 @@ namespace com.dormetro.iw_driver
                         updateMsg.Visibility = Visibility.Visible;
 
                         // Any other message is a failure of the check or the download, shown as it is.
-                        if (msg_dict["msg"] as String == "Application is up to date.")
+                        if (msg_dict["msg"] == "Application is up to date.")
                         {
                             updateMsgText.Text = this.FindResource("lang_App_is_up_to_date").ToString();
                         }
@@ -267,8 +267,8 @@ namespace com.dormetro.iw_driver
             }
 
 
-            tempTop = (double)Canvas.GetTop(this) + moveTopCount;
-            tempLeft = (double)Canvas.GetLeft(this) + moveLeftCount;
+            tempTop = Canvas.GetTop(this) + moveTopCount;
+            tempLeft = Canvas.GetLeft(this) + moveLeftCount;
 
             Canvas.SetTop(this, tempTop);
             Canvas.SetLeft(this, tempLeft);
