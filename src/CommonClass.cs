@@ -430,8 +430,8 @@ namespace com.dormetro.iw_driver {
                 ReleaseDC(IntPtr.Zero, desktopDc);
             }
             catch (Exception ex) {
-                DpiX = 96;
-                DpiY = 96;
+                DpiX = DEFAULT_DPI;
+                DpiY = DEFAULT_DPI;
             }
         }
 

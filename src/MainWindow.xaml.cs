@@ -143,11 +143,11 @@ namespace com.dormetro.iw_driver
             //link the event function
             newContextMenu.action = menuAction;
             //link the event function to observer
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceAttached", AttachDevice);
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceDetached", DetachDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceAttached, AttachDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceDetached, DetachDevice);
 
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceConnect", ConnectDevice);
-            NotificationCenter.defaultCenter.addNotificationObserver("DeviceDisconnect", DisconnectDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceConnect, ConnectDevice);
+            NotificationCenter.defaultCenter.addNotificationObserver(NOTIFY_TYPE.DeviceDisconnect, DisconnectDevice);
 
             //read and test show windows.
             openControlCenter = Registry.GetValue(keyName, "OpenControlCenterOnStartUp", "1");
