@@ -69,22 +69,16 @@ namespace com.dormetro.iw_driver
             // end point (46,23). The centre and radius must match the 46x46 XAML arc, whose start
             // point is (23,0).
             double arcAngle = percent * 360f;
-            double strokeThickness = 2;
             double mRadius = 23;
 
 
             double centerX = 23;
             double centerY = 23;
-            Point ptCenter = new Point(centerX, centerY);
-            Point ptStart = Utils.ComputeCartesianCoordinate(startAngle, mRadius);
-            ptStart.Offset(centerX, centerY);
             Point ptEnd = Utils.ComputeCartesianCoordinate(startAngle + arcAngle, mRadius);
             ptEnd.Offset(centerX, centerY);
             // Above 180° the arc must take the long way round. Otherwise WPF draws the shorter arc
             // to the same end point.
             bool bIsLargeAngle = arcAngle > 180.0;
-            Size szOuter = new Size(mRadius, mRadius);
-            Size szInner = new Size(strokeThickness, strokeThickness);
 
             arc.IsLargeArc = bIsLargeAngle;
             arc.Point = new Point(ptEnd.X, ptEnd.Y);
@@ -144,7 +138,6 @@ namespace com.dormetro.iw_driver
 
                 double startAngle = 0;
                 double arcAngle = percent * 360f;
-                double strokeThickness = 3;
                 // The centre and radius must match the 80x80 XAML arc, whose start point is
                 // (40,0). For example, 0.5 gives the end point (40,80).
                 double mRadius = 40;//tmpl 82x82 defailts mRadius = 23;
@@ -152,14 +145,9 @@ namespace com.dormetro.iw_driver
 
                 double centerX = 40;//tmpl 82x82 defailts centerX = 23;
                 double centerY = 40;//tmpl 82x82 defailts centerY = 23;
-                Point ptCenter = new Point(centerX, centerY);
-                Point ptStart = Utils.ComputeCartesianCoordinate(startAngle, mRadius);
-                ptStart.Offset(centerX, centerY);
                 Point ptEnd = Utils.ComputeCartesianCoordinate(startAngle + arcAngle, mRadius);
                 ptEnd.Offset(centerX, centerY);
                 bool bIsLargeAngle = arcAngle > 180.0;
-                Size szOuter = new Size(mRadius, mRadius);
-                Size szInner = new Size(strokeThickness, strokeThickness);
 
                 arc.IsLargeArc = bIsLargeAngle;
                 arc.Point = new Point(ptEnd.X, ptEnd.Y);

@@ -114,8 +114,7 @@ namespace com.dormetro.iw_driver {
                     // The calibration bytes are stored as uppercase two-digit hex with no
                     // separators. For example, {0x0A, 0xFF} is stored as "0AFF". A null array is
                     // stored as an empty string.
-                    string txt = ToHexString(cali_data_all_byte);
-                    node.InnerText = txt;
+                    node.InnerText = ToHexString(cali_data_all_byte);
                 }
                 else {
                     findNode.InnerText = ToHexString(cali_data_all_byte);

@@ -505,7 +505,6 @@ namespace com.dormetro.iw_driver
                 }
 
                 var devToStart = System.Windows.Forms.Screen.AllScreens[screen_index];
-                var bounds = devToStart.WorkingArea;
 
                 lostDeviceWindow.Left = (devToStart.Bounds.Left + (devToStart.Bounds.Width - lostDeviceWindow.Width * scaleFactor) / 2) / scaleFactor;
                 lostDeviceWindow.Top = (devToStart.Bounds.Top + (devToStart.Bounds.Height - lostDeviceWindow.Height * scaleFactor) / 2) / scaleFactor;
@@ -810,8 +809,7 @@ namespace com.dormetro.iw_driver
                     }
                     if (jsonData.Count > 0)
                     {
-                        int i = 0;
-                        queryInfo2 = JsonConvert.DeserializeObject<Dictionary<String, String>>(jsonData[i].ToString());
+                        queryInfo2 = JsonConvert.DeserializeObject<Dictionary<String, String>>(jsonData[0].ToString());
                         using (WebClient client2 = new WebClient())
                         {
                             string sourceURL = queryInfo2["download_url"];
