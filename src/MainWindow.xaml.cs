@@ -231,8 +231,8 @@ namespace com.dormetro.iw_driver
             if (sender is IW_DEVICE_with_HIDReport)
                 text = text.Replace("IW2", (sender as IW_DEVICE_with_HIDReport).device_short_name());
 
-            AlertClass newAline = new AlertClass(title, text);
-            this.Usb_Device_Alive(true, newAline, null);
+            AlertClass newAlert = new AlertClass(title, text);
+            this.Usb_Device_Alive(true, newAlert, null);
             refresh_No_Device_mark();
 		}
 
@@ -251,8 +251,8 @@ namespace com.dormetro.iw_driver
             if (sender is IW_DEVICE_with_HIDReport)
                 text = text.Replace("IW2", (sender as IW_DEVICE_with_HIDReport).device_short_name());
 
-            AlertClass newAline = new AlertClass(title, text);
-            this.Usb_Device_Alive(false, newAline, null);
+            AlertClass newAlert = new AlertClass(title, text);
+            this.Usb_Device_Alive(false, newAlert, null);
             cali_window.Visibility = System.Windows.Visibility.Hidden;
 
             foreach (UC_iw_device controlItem in newContextMenu.devicePanel.Children)
@@ -303,8 +303,8 @@ namespace com.dormetro.iw_driver
                     title = title.Replace("IW2", (sender as IW_DEVICE_with_HIDReport).device_short_name());
 
                 String text = System.Windows.Application.Current.Resources["lang_error_msg_content_plz_cam_disconnected"].ToString();
-                AlertClass newAline = new AlertClass(title, text);
-                this.Usb_Device_Alive(!hasIssue, newAline, null);
+                AlertClass newAlert = new AlertClass(title, text);
+                this.Usb_Device_Alive(!hasIssue, newAlert, null);
 			}
 		}
 
@@ -329,8 +329,8 @@ namespace com.dormetro.iw_driver
                     title = title.Replace("IW2", (sender as IW_DEVICE_with_HIDReport).device_short_name());
 
                 String text = System.Windows.Application.Current.Resources["lang_error_msg_content_plz_cam_disconnected"].ToString();
-                AlertClass newAline = new AlertClass(title, text);
-                this.Usb_Device_Alive(!hasIssue, newAline, sender);
+                AlertClass newAlert = new AlertClass(title, text);
+                this.Usb_Device_Alive(!hasIssue, newAlert, sender);
                 if(hasIssue )
                     change_iw_device_status(sender as IW_DEVICE, false);
 			}
@@ -422,15 +422,15 @@ namespace com.dormetro.iw_driver
 
         private void set_lang_ui()
         {
-            object osLangaugeID = Registry.GetValue(keyName, "language", null);
+            object languageID = Registry.GetValue(keyName, "language", null);
             
-            if (osLangaugeID == null)
+            if (languageID == null)
             {
-                osLangaugeID = CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? CultureInfo.CurrentUICulture.Name.ToLower() : CultureInfo.CurrentUICulture.Name.Substring(0, 2);
+                languageID = CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? CultureInfo.CurrentUICulture.Name.ToLower() : CultureInfo.CurrentUICulture.Name.Substring(0, 2);
             }
             var menuItemIndex = get_item_named_index("contextmenu_language");
-            SetLanguageDictionary(osLangaugeID as String);
-            settingUI.setPresetLang(osLangaugeID as String);
+            SetLanguageDictionary(languageID as String);
+            settingUI.setPresetLang(languageID as String);
         }
 
 		void cali_window_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e){
@@ -875,10 +875,10 @@ namespace com.dormetro.iw_driver
                 SetDownloadComplete(infoDict);
                 isDownloadingNow = false;
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 isDownloadingNow = false;
-                infoDict["msg"] = (e.Error ?? exe).Message;
+                infoDict["msg"] = (e.Error ?? ex).Message;
                 SetDownloadComplete(infoDict);
             }
         }

@@ -180,51 +180,51 @@ namespace com.dormetro.iw_driver
         {
             if (action != null)
             {
-                String _sender = (sender as SubMenuButton).Name;
+                String senderName = (sender as SubMenuButton).Name;
 
-                if (_sender.Equals("menu_quit"))
+                if (senderName.Equals("menu_quit"))
                 {
                     action("quit");
                 }
-                else if (_sender.Equals("menu_showMenuOnStart"))
+                else if (senderName.Equals("menu_showMenuOnStart"))
                 {
                     // The check mark is not toggled here. The caller sets it through
                     // menu_showMenuOnStart_Enabled.
                     action("click_showMenuOnStart");
                 }
-                else if (_sender.Equals("menu_runIWOnStart"))
+                else if (senderName.Equals("menu_runIWOnStart"))
                 {
                     // Toggles before notifying, so the handler reads the new value.
                     runOnStart_Enabled = !runOnStart_Enabled;
                     action("click_runIWOnStart");
                 }
-                else if (_sender.Equals("menu_showDrawingTool"))
+                else if (senderName.Equals("menu_showDrawingTool"))
                 {
                     ShowDrawingTool_Enabled = !ShowDrawingTool_Enabled;
                     action("switch_showDrawingTool");
                 }
-                else if (_sender.Equals("menu_setting"))
+                else if (senderName.Equals("menu_setting"))
                 {
                     action("setting");
                 }
-                else if (_sender.Equals("switch_drawingMode"))
+                else if (senderName.Equals("switch_drawingMode"))
                 {
                     action("switch_drawingMode");
                 }
-                else if (_sender.Equals("switch_whiteboardMode"))
+                else if (senderName.Equals("switch_whiteboardMode"))
                 {
                     action("switch_whiteboardMode");
 
                 }
-                else if (_sender.Equals("switch_multipenMode"))
+                else if (senderName.Equals("switch_multipenMode"))
                 {
                     action("switch_multipenMode");
                 }
-                else if (_sender.Equals("menu_screenshot"))
+                else if (senderName.Equals("menu_screenshot"))
                 {
                     action("menu_screenshot");
                 }
-                else if (_sender.Equals("menu_recording"))
+                else if (senderName.Equals("menu_recording"))
                 {
                     action("menu_recording");
                 }
