@@ -37,12 +37,12 @@ namespace com.dormetro.iw_driver
         {
             // "this." picks the bold XAML TextBlock; the parameter shares its name, so without it
             // the text never reaches the window.
-            this.alertText.Text = alertText; ;
+            this.alertText.Text = alertText;
         }
 
         public void setText(String alertTextMore)
         {
-            this.alertTextMore.Text = alertTextMore; ;
+            this.alertTextMore.Text = alertTextMore;
         }
 
 
